@@ -58,9 +58,18 @@ namespace RearViewCamera
             // ModSettings.Bind creates that entry, so verbose output stays off until then.
             ModLog.Init(Logger, ModName, () => ModSettings.DebugLog != null && ModSettings.DebugLog.Value);
             ModLog.Info(ModName + " " + ModVersion + " loaded (dll built " + System.IO.File.GetLastWriteTime(Assembly.GetExecutingAssembly().Location).ToString("yyyy-MM-dd HH:mm:ss") + ")");
+            // Wire the framework's internal logger: its Verbose lines go to the debug-gated verbose log,
+            // its Warn / Error lines go straight to the log.
+            KydlCore.Ui.UiLog.VerboseSink = s => ModLog.Verbose(s);
+            // The sinks are set before Bind and the bundle load so that framework messages from
+            // those steps already reach the log.
+            KydlCore.Ui.UiLog.WarnSink = s => ModLog.Warn(s);
+            KydlCore.Ui.UiLog.ErrorSink = s => ModLog.Error(s);
+            KydlCore.Ui.UiKit.Owner = ModName; // for regaining focus on this mod's own open screen
             // Must run before anything below: the final log line reads SmallCameraKey.Value and
             // friends, which would throw on unbound null entries.
             ModSettings.Bind(Config);
+            ModSync.Start();
             ModSync.ShareAdminOnly(Config);
             RuleLog.Sink = ModLog.Verbose; RuleLog.DebugOn = () => ModSettings.DebugLog != null && ModSettings.DebugLog.Value;
             _cfgWatcher = new ConfigReloader(Config);// in-game hand-edit of the BepInEx config -> re-apply

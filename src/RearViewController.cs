@@ -4,7 +4,7 @@
  * texture and places the UI Toolkit element. LateTick runs from LateUpdate and renders a new image
  * only while a mode is shown and the game is not paused. Both passes share static state, so the
  * _shown value set in Update decides whether LateUpdate renders. Any exception in either pass goes
- * to StepDown, which hides the view and lowers RenderQuality from Post to NoGrading to Plain; one
+ * to StepDown, which hides the view and lowers RenderQuality from Full to NoGrading to Plain; one
  * more error sets _disabledForSession and both passes stop. A separate per-frame notice explains
  * rear-view keys that change nothing, and the shared panel's sorting order moves under or over the
  * game HUD for the status-icon setting.
@@ -325,9 +325,9 @@ namespace RearViewCamera
             try { Show(RearViewMode.Off); }
             catch (Exception hide) { KydlCore.Common.ModLog.Error("Controller: hiding after the error failed too: " + hide.Message); }
             string message;
-            // Example: the first error moves Post to NoGrading, the second NoGrading to Plain, and
+            // Example: the first error moves Full to NoGrading, the second NoGrading to Plain, and
             // a third at Plain sets _disabledForSession.
-            if (Renderer.Quality == RenderQuality.Post)
+            if (Renderer.Quality == RenderQuality.Full)
             {
                 Renderer.Quality = RenderQuality.NoGrading;
                 message = Loc.T("rearviewcamera_msg_stepdown", "no colour grading");

@@ -44,7 +44,7 @@ namespace RearViewCamera.Configuration
             // Callers should keep the entry returned here rather than the one they passed in.
             ConfigEntry<T> shared = KyNetwork.Share(Sync, entry);
             ModLog.Verbose("ModSync.Share: [" + entry.Definition.Section + "] " + entry.Definition.Key +
-                " is decided by the server (mod version " + Constants.PluginVersion + ")");
+                " is decided by the server (mod version " + Plugin.ModVersion + ")");
             return shared;
         }
 

@@ -15,7 +15,7 @@ using BepInEx;
 using BepInEx.Bootstrap;
 using BepInEx.Configuration;
 using HarmonyLib;
-using FensaroCore.Common;
+using KydlCore.Common;
 using RearViewCamera.Core;
 using RearViewCamera.Logic;
 using UnityEngine;
@@ -161,7 +161,7 @@ namespace RearViewCamera.Game
             {
                 // Skips empty plugin records and this mod's own entries, whose keys would
                 // otherwise always count as taken.
-                if (info == null || info.Instance == null || info.Metadata.GUID == "com.kydldev.RearViewCamera") continue;
+                if (info == null || info.Instance == null || info.Metadata.GUID == Plugin.ModGuid) continue;
                 ConfigFile config;
                 // Reading Config can throw for some plugins; such a plugin is logged and skipped
                 // instead of ending the whole scan.

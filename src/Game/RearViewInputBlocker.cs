@@ -10,7 +10,7 @@ using System;
 using System.Reflection;
 using BepInEx;
 using BepInEx.Bootstrap;
-using FensaroCore.Common;
+using KydlCore.Common;
 using RearViewCamera.Logic;
 using UnityEngine;
 

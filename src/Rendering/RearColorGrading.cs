@@ -8,7 +8,7 @@
  * describe the live copy. Detach destroys the added behaviour and the clone.
  */
 using System.Text;
-using FensaroCore.Common;
+using KydlCore.Common;
 using UnityEngine;
 using UnityEngine.PostProcessing;
 

@@ -7,7 +7,7 @@
  * texture. The cached game camera, the copy marker and the render counters are shared by these
  * paths, so Ensure must succeed before anything renders.
  */
-using FensaroCore.Common;
+using KydlCore.Common;
 
 namespace RearViewCamera.Rendering
 {
@@ -17,7 +17,7 @@ namespace RearViewCamera.Rendering
         private readonly AnimalLift _lift = new();
         /// <summary>
         /// Plain skips the game camera entirely, so no settings are copied and the texture is
-        /// always ARGB32; Graded also attaches and refreshes the colour grading.
+        /// always ARGB32; Full also attaches and refreshes the colour grading.
         /// </summary>
         private RenderQuality _quality;
 
@@ -154,7 +154,7 @@ namespace RearViewCamera.Rendering
             CameraDiagnostics.WriteOnce(_camera);
             // Grading is attached only when the camera is built, which is fine because a quality
             // change releases the camera and forces a rebuild.
-            if (_quality == RenderQuality.Graded)
+            if (_quality == RenderQuality.Full)
             {
                 _grading.Attach(_camera, GameCameraNow());
             }
@@ -349,7 +349,7 @@ namespace RearViewCamera.Rendering
 
             ApplyCameraSettings();
 
-            if (_quality == RenderQuality.Graded)
+            if (_quality == RenderQuality.Full)
             {
                 _grading.Refresh(GameCameraNow());
             }
