@@ -54,9 +54,10 @@ namespace RearViewCamera.Bootstrap
             {
                 ModLog.Error("ModInstaller: " + response.Reason);
             }
-            // The && short-circuits: when the mod page fails to register, Refresh is not called
-            // and Install returns false.
-            return tab && Refresh();
+            // Refresh runs even when the mod page failed to register, so the features still
+            // start; Install then returns false.
+            bool refreshed = Refresh();
+            return tab && refreshed;
         }
 
         /// <summary>

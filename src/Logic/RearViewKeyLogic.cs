@@ -71,8 +71,8 @@ namespace RearViewCamera.Logic
             TrackModeChange(mode);
             string why;
             RearViewMode want;
-            // A block outranks everything else, the hidden screen included, so the toggled small
-            // camera is kept, not switched off, while chat or a UI key is active.
+            // A block outranks the key rules, so the toggled small camera is kept, not switched
+            // off, while chat or a UI key is active; a hiding screen still hides it.
             if (keys.Blocked || keys.UiOpeningKey)
             {
                 if (!_suppressed)
@@ -84,7 +84,7 @@ namespace RearViewCamera.Logic
                 _suppressed = true;
                 // Example: Toggle mode, toggle on, chat opened: KeptMode answers Small and the
                 // picture stays. In Hold mode it answers Off, even with the key held.
-                want = KeptMode();
+                want = keys.ScreenHidden ? RearViewMode.Off : KeptMode();
                 why = "keys suppressed";
             }
             else
@@ -92,7 +92,7 @@ namespace RearViewCamera.Logic
                 // Example: the small key is held while chat closes: the block ends, but this
                 // branch keeps the kept mode every frame until the key goes up, so the held key
                 // neither toggles nor shows the Hold picture.
-                if (_suppressed && (keys.SmallHeld || keys.FullHeld))
+                if (_suppressed && (keys.SmallHeld || keys.FullHeld) && !keys.ScreenHidden)
                 {
                     want = KeptMode();
                     why = "waiting until both keys are released after a block";
