@@ -47,7 +47,8 @@ namespace KydlCore.Ui
                     try
                     {
                         _document = new GameObject("KydlCore UI").AddComponent<UIDocument>();
-                        _document.panelSettings = new PanelSettings();
+                        // The shared panel starts above the game's HUD canvas (order 0).
+                        _document.panelSettings = new PanelSettings { sortingOrder = 500 };
                     }
                     catch (Exception e)
                     {
