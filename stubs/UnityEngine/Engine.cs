@@ -9,9 +9,6 @@ namespace UnityEngine
         /// <summary>Advances Time, calls Update then LateUpdate on live enabled MonoBehaviours of active GameObjects, then ends the frame.</summary>
         public static void Step(float seconds = 1f / 60f)
         {
-            Time.deltaTime = seconds;
-            Time.unscaledDeltaTime = seconds;
-            Time.time += seconds;
             Time.unscaledTime += seconds;
             var behaviours = Object.Live.OfType<MonoBehaviour>().ToArray();
             foreach (var method in new[] { "Update", "LateUpdate" })
@@ -38,10 +35,7 @@ namespace UnityEngine
             }
 
             Object.Live.Clear();
-            Time.time = 0f;
             Time.unscaledTime = 0f;
-            Time.deltaTime = 0f;
-            Time.unscaledDeltaTime = 0f;
             Time.frameCount = 0;
             Input.Held.Clear();
             Screen.width = 1920;

@@ -26,12 +26,6 @@ namespace UnityEngine
         /// <summary>Layer index (0-31).</summary>
         public int layer { get; set; }
 
-        /// <summary>The object's own active flag.</summary>
-        public bool activeSelf
-        {
-            get => _active;
-        }
-
         /// <summary>Active itself and all its parents.</summary>
         public bool activeInHierarchy
         {

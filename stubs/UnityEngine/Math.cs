@@ -77,11 +77,6 @@ namespace UnityEngine
             return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         }
 
-        internal static float Dot(Vector3 a, Vector3 b)
-        {
-            return a.x * b.x + a.y * b.y + a.z * b.z;
-        }
-
         /// <summary>Sum.</summary>
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
 
@@ -235,16 +230,16 @@ namespace UnityEngine
         }
 
         /// <summary>Left edge.</summary>
-        public float x { get; set; }
+        public float x { get; }
 
         /// <summary>Lower edge (in screen pixels, origin bottom-left).</summary>
-        public float y { get; set; }
+        public float y { get; }
 
         /// <summary>Width.</summary>
-        public float width { get; set; }
+        public float width { get; }
 
         /// <summary>Height.</summary>
-        public float height { get; set; }
+        public float height { get; }
     }
 
     /// <summary>An axis-aligned box.</summary>
@@ -258,10 +253,10 @@ namespace UnityEngine
         }
 
         /// <summary>Centre.</summary>
-        public Vector3 center { get; set; }
+        public Vector3 center { get; }
 
         /// <summary>Full size.</summary>
-        public Vector3 size { get; set; }
+        public Vector3 size { get; }
 
         /// <summary>Lowest corner.</summary>
         public Vector3 min

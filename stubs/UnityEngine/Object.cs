@@ -141,13 +141,6 @@ namespace UnityEngine
     public enum HideFlags
     {
         None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
-        DontSave = 52,
         HideAndDontSave = 61
     }
 
@@ -159,9 +152,5 @@ namespace UnityEngine
     /// <summary>An error raised by the engine.</summary>
     public class UnityException : Exception
     {
-        /// <summary>Creates the exception with a message.</summary>
-        public UnityException(string message) : base(message)
-        {
-        }
     }
 }

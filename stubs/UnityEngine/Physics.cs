@@ -48,9 +48,7 @@ namespace UnityEngine
     /// <summary>Whether queries hit trigger colliders (there are no triggers here).</summary>
     public enum QueryTriggerInteraction
     {
-        UseGlobal = 0,
-        Ignore = 1,
-        Collide = 2
+        Ignore = 1
     }
 
     /// <summary>A solid shape in the physics world.</summary>
@@ -84,9 +82,6 @@ namespace UnityEngine
 
         /// <summary>Distance along the ray to the hit (0 when the sweep started inside).</summary>
         public float distance { get; internal set; }
-
-        /// <summary>World point of the hit (zero when the sweep started inside).</summary>
-        public Vector3 point { get; internal set; }
     }
 
     /// <summary>Ray, sweep and overlap queries against the live colliders' boxes.</summary>
@@ -104,7 +99,7 @@ namespace UnityEngine
                 if (Enter(collider.bounds, origin, dir, out var t) && t > 0f && t <= maxDistance
                     && (!found || t < hitInfo.distance))
                 {
-                    hitInfo = new RaycastHit { collider = collider, distance = t, point = origin + dir * t };
+                    hitInfo = new RaycastHit { collider = collider, distance = t };
                     found = true;
                 }
             }
@@ -124,9 +119,7 @@ namespace UnityEngine
                 var box = collider.bounds;
                 if (Enter(new Bounds(box.center, box.size + grow), origin, dir, out var t) && t <= maxDistance)
                 {
-                    hits.Add(t > 0f
-                        ? new RaycastHit { collider = collider, distance = t, point = origin + dir * t }
-                        : new RaycastHit { collider = collider });
+                    hits.Add(new RaycastHit { collider = collider, distance = Math.Max(t, 0f) });
                 }
             }
 

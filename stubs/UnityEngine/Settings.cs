@@ -93,12 +93,6 @@ namespace UnityEngine
     /// <summary>A material: a shader and its settings.</summary>
     public class Material : Object
     {
-        /// <summary>Creates a material using the shader.</summary>
-        public Material(Shader shader)
-        {
-            this.shader = shader;
-        }
-
         /// <summary>The shader.</summary>
         public Shader shader { get; set; }
     }

@@ -18,12 +18,6 @@ namespace UnityEngine
     /// <summary>A texture with pixels in memory.</summary>
     public class Texture2D : Texture
     {
-        /// <summary>Creates a texture of that size.</summary>
-        public Texture2D(int width, int height)
-        {
-            this.width = width;
-            this.height = height;
-        }
     }
 
     /// <summary>A texture a camera renders into.</summary>
@@ -36,15 +30,11 @@ namespace UnityEngine
         {
             this.width = width;
             this.height = height;
-            this.depth = depth;
             this.format = format;
         }
 
-        /// <summary>Depth buffer bits.</summary>
-        public int depth { get; set; }
-
         /// <summary>Pixel format.</summary>
-        public RenderTextureFormat format { get; set; }
+        public RenderTextureFormat format { get; }
 
         /// <summary>Mip maps used.</summary>
         public bool useMipMap { get; set; }
@@ -93,9 +83,7 @@ namespace UnityEngine
     /// <summary>Texture sampling filter.</summary>
     public enum FilterMode
     {
-        Point = 0,
-        Bilinear = 1,
-        Trilinear = 2
+        Bilinear = 1
     }
 
     /// <summary>What the device supports.</summary>

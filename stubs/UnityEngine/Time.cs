@@ -19,15 +19,6 @@ namespace UnityEngine
         /// <summary>Seconds since start, unaffected by time scale.</summary>
         public static float unscaledTime { get; internal set; }
 
-        /// <summary>Seconds since start (game time).</summary>
-        public static float time { get; internal set; }
-
-        /// <summary>Length of the current frame.</summary>
-        public static float deltaTime { get; internal set; }
-
-        /// <summary>Length of the current frame, unscaled.</summary>
-        public static float unscaledDeltaTime { get; internal set; }
-
         /// <summary>Number of the current frame.</summary>
         public static int frameCount { get; internal set; }
     }

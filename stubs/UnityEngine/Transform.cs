@@ -49,12 +49,6 @@ namespace UnityEngine
             get => rotation * new Vector3(0f, 0f, 1f);
         }
 
-        /// <summary>The world direction of local +Y.</summary>
-        public Vector3 up
-        {
-            get => rotation * new Vector3(0f, 1f, 0f);
-        }
-
         /// <summary>The child at index.</summary>
         public Transform GetChild(int index)
         {

@@ -4,11 +4,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>The in-game HUD.</summary>
-public class Hud : MonoBehaviour
+public class Hud : GameSingleton<Hud>
 {
-    /// <summary>The live HUD, or null.</summary>
-    public static Hud instance { get; private set; }
-
     /// <summary>Host: whether the player has hidden the HUD.</summary>
     public bool m_userHidden;
 
@@ -23,23 +20,10 @@ public class Hud : MonoBehaviour
     {
         return instance != null && instance.m_userHidden;
     }
-
-    private void Awake()
-    {
-        instance = this;
-    }
-
-    private void OnDestroy()
-    {
-        if (ReferenceEquals(instance, this))
-        {
-            instance = null;
-        }
-    }
 }
 
 /// <summary>The map, small in the corner or large over the screen.</summary>
-public class Minimap : MonoBehaviour
+public class Minimap : GameSingleton<Minimap>
 {
     /// <summary>How the map is shown.</summary>
     public enum MapMode
@@ -49,9 +33,6 @@ public class Minimap : MonoBehaviour
         Large,
     }
 
-    /// <summary>The live minimap, or null.</summary>
-    public static Minimap instance { get; private set; }
-
     /// <summary>Current map mode (host sets it).</summary>
     public MapMode m_mode;
 
@@ -60,23 +41,10 @@ public class Minimap : MonoBehaviour
 
     /// <summary>Root object of the small map.</summary>
     public GameObject m_smallRoot;
-
-    private void Awake()
-    {
-        instance = this;
-    }
-
-    private void OnDestroy()
-    {
-        if (ReferenceEquals(instance, this))
-        {
-            instance = null;
-        }
-    }
 }
 
 /// <summary>Shows short messages to the player.</summary>
-public class MessageHud : MonoBehaviour
+public class MessageHud : GameSingleton<MessageHud>
 {
     /// <summary>Where a message appears.</summary>
     public enum MessageType
@@ -84,9 +52,6 @@ public class MessageHud : MonoBehaviour
         TopLeft,
         Center,
     }
-
-    /// <summary>The live message HUD, or null.</summary>
-    public static MessageHud instance { get; private set; }
 
     /// <summary>Host: every message shown, oldest first.</summary>
     public readonly List<(MessageType type, string text)> m_shown = new List<(MessageType type, string text)>();
@@ -96,18 +61,5 @@ public class MessageHud : MonoBehaviour
     {
         m_shown.Add((type, text));
         System.Console.WriteLine("[MessageHud " + type + "] " + text);
-    }
-
-    private void Awake()
-    {
-        instance = this;
-    }
-
-    private void OnDestroy()
-    {
-        if (ReferenceEquals(instance, this))
-        {
-            instance = null;
-        }
     }
 }

@@ -2,12 +2,42 @@
 // zones, the grass system, and the screens and text boxes that take input.
 using UnityEngine;
 
-/// <summary>The running game session.</summary>
-public class Game : MonoBehaviour
+/// <summary>A game component with one live instance: set when it wakes, cleared when it is destroyed.</summary>
+public abstract class GameSingleton<T> : MonoBehaviour where T : GameSingleton<T>
 {
-    /// <summary>The live game, or null.</summary>
-    public static Game instance { get; private set; }
+    /// <summary>The live instance, or null.</summary>
+    public static T instance { get; private set; }
 
+    private void Awake()
+    {
+        instance = (T)this;
+    }
+
+    private void OnDestroy()
+    {
+        if (ReferenceEquals(instance, this))
+        {
+            instance = null;
+        }
+    }
+}
+
+/// <summary>A screen of the game that the host opens and closes.</summary>
+public abstract class GameScreen<T> : GameSingleton<T> where T : GameScreen<T>
+{
+    /// <summary>Host: whether the screen is open.</summary>
+    public bool m_visible;
+
+    /// <summary>Whether the screen is open.</summary>
+    public static bool IsVisible()
+    {
+        return instance != null && instance.m_visible;
+    }
+}
+
+/// <summary>The running game session.</summary>
+public class Game : GameSingleton<Game>
+{
     /// <summary>Host: whether the game is paused.</summary>
     public bool m_paused;
 
@@ -16,47 +46,16 @@ public class Game : MonoBehaviour
     {
         return instance != null && instance.m_paused;
     }
-
-    private void Awake()
-    {
-        instance = this;
-    }
-
-    private void OnDestroy()
-    {
-        if (ReferenceEquals(instance, this))
-        {
-            instance = null;
-        }
-    }
 }
 
 /// <summary>The game's main camera rig (its GameObject carries the Camera).</summary>
-public class GameCamera : MonoBehaviour
+public class GameCamera : GameSingleton<GameCamera>
 {
-    /// <summary>The live game camera, or null.</summary>
-    public static GameCamera instance { get; private set; }
-
-    private void Awake()
-    {
-        instance = this;
-    }
-
-    private void OnDestroy()
-    {
-        if (ReferenceEquals(instance, this))
-        {
-            instance = null;
-        }
-    }
 }
 
 /// <summary>The world's terrain zones.</summary>
-public class ZoneSystem : MonoBehaviour
+public class ZoneSystem : GameSingleton<ZoneSystem>
 {
-    /// <summary>The live zone system, or null.</summary>
-    public static ZoneSystem instance { get; private set; }
-
     /// <summary>Host: height of the (flat) terrain, in metres.</summary>
     public float m_groundHeight;
 
@@ -65,105 +64,26 @@ public class ZoneSystem : MonoBehaviour
     {
         return m_groundHeight;
     }
-
-    private void Awake()
-    {
-        instance = this;
-    }
-
-    private void OnDestroy()
-    {
-        if (ReferenceEquals(instance, this))
-        {
-            instance = null;
-        }
-    }
 }
 
 /// <summary>Draws grass and small plants.</summary>
-public class ClutterSystem : MonoBehaviour
+public class ClutterSystem : GameSingleton<ClutterSystem>
 {
-    /// <summary>The live clutter system, or null.</summary>
-    public static ClutterSystem instance { get; private set; }
-
-    private void Awake()
-    {
-        instance = this;
-    }
-
-    private void OnDestroy()
-    {
-        if (ReferenceEquals(instance, this))
-        {
-            instance = null;
-        }
-    }
 }
 
 /// <summary>The pause menu.</summary>
-public class Menu : MonoBehaviour
+public class Menu : GameScreen<Menu>
 {
-    /// <summary>The live menu, or null.</summary>
-    public static Menu instance { get; private set; }
-
-    /// <summary>Host: whether the menu is open.</summary>
-    public bool m_visible;
-
-    /// <summary>Whether the menu is open.</summary>
-    public static bool IsVisible()
-    {
-        return instance != null && instance.m_visible;
-    }
-
-    private void Awake()
-    {
-        instance = this;
-    }
-
-    private void OnDestroy()
-    {
-        if (ReferenceEquals(instance, this))
-        {
-            instance = null;
-        }
-    }
 }
 
 /// <summary>The inventory screen.</summary>
-public class InventoryGui : MonoBehaviour
+public class InventoryGui : GameScreen<InventoryGui>
 {
-    /// <summary>The live inventory screen, or null.</summary>
-    public static InventoryGui instance { get; private set; }
-
-    /// <summary>Host: whether the inventory is open.</summary>
-    public bool m_visible;
-
-    /// <summary>Whether the inventory is open.</summary>
-    public static bool IsVisible()
-    {
-        return instance != null && instance.m_visible;
-    }
-
-    private void Awake()
-    {
-        instance = this;
-    }
-
-    private void OnDestroy()
-    {
-        if (ReferenceEquals(instance, this))
-        {
-            instance = null;
-        }
-    }
 }
 
 /// <summary>The chat box.</summary>
-public class Chat : MonoBehaviour
+public class Chat : GameSingleton<Chat>
 {
-    /// <summary>The live chat, or null.</summary>
-    public static Chat instance { get; private set; }
-
     /// <summary>Host: whether the chat input has focus.</summary>
     public bool m_focused;
 
@@ -172,46 +92,9 @@ public class Chat : MonoBehaviour
     {
         return m_focused;
     }
-
-    private void Awake()
-    {
-        instance = this;
-    }
-
-    private void OnDestroy()
-    {
-        if (ReferenceEquals(instance, this))
-        {
-            instance = null;
-        }
-    }
 }
 
 /// <summary>The developer console.</summary>
-public class Console : MonoBehaviour
+public class Console : GameScreen<Console>
 {
-    /// <summary>The live console, or null.</summary>
-    public static Console instance { get; private set; }
-
-    /// <summary>Host: whether the console is open.</summary>
-    public bool m_visible;
-
-    /// <summary>Whether the console is open.</summary>
-    public static bool IsVisible()
-    {
-        return instance != null && instance.m_visible;
-    }
-
-    private void Awake()
-    {
-        instance = this;
-    }
-
-    private void OnDestroy()
-    {
-        if (ReferenceEquals(instance, this))
-        {
-            instance = null;
-        }
-    }
 }

@@ -65,29 +65,16 @@ namespace RearViewCamera.Tests
             Assert.Equal(RenderTextureFormat.ARGB32, World.Renderer.Texture.format);
         }
 
-        /// <summary>Job 10 rules (RearViewRenderer.OutOfTerrain, AnimalLift): a wall between eye
-        /// and camera pulls the camera in front of it, ground above the camera lifts it, and an
-        /// animal between eye and camera raises it, easing back down after it leaves.</summary>
+        /// <summary>Job 10 rule (AnimalLift): an animal between eye and camera raises the camera,
+        /// which eases back down after the animal leaves (walls and ground: RuleTests).</summary>
         [Fact]
-        public void Job10_CameraKeptOutOfWallsGroundAndAnimals()
+        public void Job10_CameraRaisedOverAnimals()
         {
             using var w = new World("[Camera]\nDistanceBehind = 3\nHeightOffset = 0.5\n").Load();
             w.Tap(KeyCode.N);
             w.Step(60);
             var rear = World.RearCamera;
             AssertNear(new Vector3(0f, 2.1f, -3f), rear.lastRenderPosition);
-
-            var wall = Box("Wall", "static_solid", new Vector3(0f, 0f, -2f), new Vector3(4f, 4f, 0.2f));
-            w.Step(10);
-            Assert.InRange(rear.lastRenderPosition.z, -1.9f, -1.5f);
-            UnityEngine.Object.Destroy(wall.gameObject);
-
-            ZoneSystem.instance.m_groundHeight = 3f;
-            w.Step(10);
-            Assert.Equal(3.5f, rear.lastRenderPosition.y, 3);
-            ZoneSystem.instance.m_groundHeight = 0f;
-            w.Step(10);
-            Assert.Equal(0f, World.Renderer.Lift);
 
             var animal = Box("Boar", "character", new Vector3(0f, 0f, -1.5f), new Vector3(1f, 2.4f, 1f));
             animal.gameObject.AddComponent<Character>().m_name = "Boar";

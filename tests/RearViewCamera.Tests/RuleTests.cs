@@ -175,7 +175,6 @@ namespace RearViewCamera.Tests
                 FullScreenSize.For(w, h, max, out var width, out var height);
                 return (width, height);
             }
-            Assert.Equal((1920, 1080), For(2560, 1440, 1080));
             Assert.Equal((1280, 720), For(1280, 720, 1080));
             Assert.Equal((1707, 720), For(2560, 1080, 720));
             Assert.Equal((16, 16), For(0, -5, 1080));

@@ -10,13 +10,12 @@ namespace KydlCore.Features.Hub.Contracts
     /// <summary>A tab of a mod's page in the hub.</summary>
     public sealed class KyTab
     {
-        internal KyTab(string modId, string tabId, string title, Func<VisualElement> body, int order)
+        internal KyTab(string modId, string tabId, string title, Func<VisualElement> body)
         {
             ModId = modId;
             TabId = tabId;
             Title = title;
             Body = body;
-            Order = order;
         }
 
         /// <summary>The mod the tab belongs to.</summary>
@@ -30,9 +29,6 @@ namespace KydlCore.Features.Hub.Contracts
 
         /// <summary>Builds the tab's content when the hub shows it.</summary>
         public Func<VisualElement> Body { get; }
-
-        /// <summary>Position among the mod's tabs.</summary>
-        public int Order { get; }
     }
 
     /// <summary>The shared Settings hub: each mod's title and tabs.</summary>
@@ -60,7 +56,7 @@ namespace KydlCore.Features.Hub.Contracts
             {
                 return null;
             }
-            var tab = new KyTab(modId, tabId, title, body, order);
+            var tab = new KyTab(modId, tabId, title, body);
             Tabs.Add(tab);
             return tab;
         }

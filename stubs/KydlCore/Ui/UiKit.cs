@@ -86,9 +86,6 @@ namespace KydlCore.Ui
         /// <summary>Writes a debug line.</summary>
         public static void Verbose(string message) => VerboseSink?.Invoke(message);
 
-        /// <summary>Writes a warning.</summary>
-        public static void Warn(string message) => WarnSink?.Invoke(message);
-
         /// <summary>Writes an error.</summary>
         public static void Error(string message) => ErrorSink?.Invoke(message);
     }
