@@ -7,8 +7,12 @@ using System.Linq;
 using System.Reflection;
 using BepInEx.Configuration;
 using RearViewCamera.Logic;
+using RearViewCamera.Game;
 using RearViewCamera.Rendering;
+using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 using static RearViewCamera.Logic.RearViewMode;
 
@@ -271,6 +275,71 @@ namespace RearViewCamera.Tests
             {
                 File.Delete(path);
             }
+        }
+        /// <summary>Job 8 / ScreenState.HidingScreen: each hiding screen is named while it is open,
+        /// and none open gives null.</summary>
+        [Fact]
+        public void HidingScreensAreEachSeen()
+        {
+            using var w = new World();
+            var screens = new (string, Action<bool>)[]
+            {
+                ("HUD hidden", on => w.Hud.m_userHidden = on),
+                ("inventory", on => InventoryGui.instance.m_visible = on),
+                ("menu", on => Menu.instance.m_visible = on),
+                ("teleport", on => w.Player.m_teleporting = on),
+                ("loading screen", on => w.Hud.m_loadingScreen.alpha = on ? 1f : 0f),
+            };
+            foreach (var (name, open) in screens)
+            {
+                open(true);
+                Assert.Equal(name, ScreenState.HidingScreen(w.Player));
+                open(false);
+                Assert.Null(ScreenState.HidingScreen(w.Player));
+            }
+        }
+
+        /// <summary>Job 7 / RearViewInputBlocker: chat, console, the Configuration Manager window
+        /// and a focused text field (both kinds) each block; Enter, KeypadEnter, F5, Slash and F2
+        /// each count as a UI-opening key in the frame they go down.</summary>
+        [Fact]
+        public void InputBlocksAreEachSeen()
+        {
+            using var w = new World();
+            var manager = new GameObject("Manager").AddComponent<ConfigurationManagerWindow>();
+            var selection = new GameObject("Events").AddComponent<EventSystem>();
+            var field = new GameObject("Field").AddComponent<InputField>();
+            var tmpField = new GameObject("TmpField").AddComponent<TMP_InputField>();
+            var blocker = new RearViewInputBlocker();
+            var blocks = new (BlockReason, Action<bool>)[]
+            {
+                (BlockReason.Chat, on => Chat.instance.m_focused = on),
+                (BlockReason.Console, on => global::Console.instance.m_visible = on),
+                (BlockReason.ConfigurationManager, on => manager.DisplayingWindow = on),
+                (BlockReason.TextField, on => { field.isFocused = on; selection.currentSelectedGameObject = field.gameObject; }),
+                (BlockReason.TextField, on => { tmpField.isFocused = on; selection.currentSelectedGameObject = tmpField.gameObject; }),
+            };
+            foreach (var (reason, set) in blocks)
+            {
+                set(true);
+                Assert.Equal(reason, blocker.Current());
+                set(false);
+                Assert.Equal(BlockReason.None, blocker.Current());
+            }
+            foreach (var key in new[] { KeyCode.Return, KeyCode.KeypadEnter, KeyCode.F5, KeyCode.Slash, KeyCode.F2 })
+            {
+                Input.Press(key);
+                Assert.True(RearViewInputBlocker.UiOpeningKeyPressed());
+                Engine.Step();
+                Assert.False(RearViewInputBlocker.UiOpeningKeyPressed());
+                Input.Release(key);
+            }
+        }
+
+        [BepInEx.BepInPlugin("test.configurationmanager", "Configuration Manager", "1.0.0")]
+        private sealed class ConfigurationManagerWindow : BepInEx.BaseUnityPlugin
+        {
+            public bool DisplayingWindow { get; set; }
         }
     }
 }
