@@ -8,9 +8,6 @@ using UnityEngine;
 
 namespace RearViewCamera
 {
-    // Options grouped by what they change: General, Controls, SmallCamera,
-    // Camera, DebugLog; the internal tunables follow below. An old saved
-    // on / off value is carried over to Enable Mod.
     internal sealed class ConfigurationManagerAttributes
     {
         /// <summary>

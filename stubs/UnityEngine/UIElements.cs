@@ -25,9 +25,6 @@ namespace UnityEngine.UIElements
         /// <summary>The parent element, or null.</summary>
         public VisualElement parent { get; private set; }
 
-        /// <summary>Number of child elements.</summary>
-        public int childCount => _children.Count;
-
         /// <summary>The child at the given index.</summary>
         public VisualElement this[int index] => _children[index];
 
@@ -59,26 +56,8 @@ namespace UnityEngine.UIElements
             }
         }
 
-        /// <summary>
-        /// Position and size: a UIDocument's root covers the screen; other elements read their
-        /// left, top, width and height from the style when given in pixels, else 0.
-        /// </summary>
-        public Rect layout
-        {
-            get
-            {
-                if (document != null)
-                {
-                    return new Rect(0f, 0f, Screen.width, Screen.height);
-                }
-                return new Rect(Pixels(_style.left), Pixels(_style.top), Pixels(_style.width), Pixels(_style.height));
-            }
-        }
-
-        private static float Pixels(StyleLength length)
-        {
-            return length.keyword == StyleKeyword.Undefined && length.value.unit == LengthUnit.Pixel ? length.value.value : 0f;
-        }
+        /// <summary>Position and size: a UIDocument's root covers the screen (the stand-in lays out no other element).</summary>
+        public Rect layout => document != null ? new Rect(0f, 0f, Screen.width, Screen.height) : default;
 
         /// <summary>Keeps every style value as it was set.</summary>
         private sealed class InlineStyle : IStyle
@@ -321,26 +300,22 @@ namespace UnityEngine.UIElements
         public StyleBackground(Background value)
         {
             this.value = value;
-            keyword = StyleKeyword.Undefined;
         }
 
-        /// <summary>A texture as background.</summary>
-        public StyleBackground(Texture2D texture) : this(new Background(texture, null))
+        /// <summary>A texture as background (the stand-in keeps only render textures, so none is shown).</summary>
+        public StyleBackground(Texture2D texture)
         {
+            value = default;
         }
 
-        /// <summary>A keyword such as None.</summary>
+        /// <summary>A keyword such as None: no background.</summary>
         public StyleBackground(StyleKeyword keyword)
         {
             value = default;
-            this.keyword = keyword;
         }
 
-        /// <summary>The background (when no keyword is set).</summary>
+        /// <summary>The background (default after a keyword).</summary>
         public Background value { get; }
-
-        /// <summary>The keyword, Undefined when a background was given.</summary>
-        public StyleKeyword keyword { get; }
 
         /// <summary>A keyword.</summary>
         public static implicit operator StyleBackground(StyleKeyword keyword) => new StyleBackground(keyword);
@@ -349,22 +324,13 @@ namespace UnityEngine.UIElements
     /// <summary>An image a background can show.</summary>
     public struct Background
     {
-        internal Background(Texture2D texture, RenderTexture renderTexture)
-        {
-            this.texture = texture;
-            this.renderTexture = renderTexture;
-        }
-
-        /// <summary>The texture shown, if it is a Texture2D.</summary>
-        public Texture2D texture { get; }
-
         /// <summary>The render texture shown, if it is one.</summary>
-        public RenderTexture renderTexture { get; }
+        public RenderTexture renderTexture { get; private set; }
 
         /// <summary>A background showing a render texture.</summary>
         public static Background FromRenderTexture(RenderTexture renderTexture)
         {
-            return new Background(null, renderTexture);
+            return new Background { renderTexture = renderTexture };
         }
     }
 
@@ -435,8 +401,6 @@ namespace UnityEngine.UIElements
     /// <summary>The surface a tree of elements is drawn on.</summary>
     public interface IPanel
     {
-        /// <summary>The root element of the panel.</summary>
-        VisualElement visualTree { get; }
     }
 
     /// <summary>Settings of a panel; panels with a higher sorting order draw on top.</summary>
@@ -456,7 +420,7 @@ namespace UnityEngine.UIElements
         public UIDocument()
         {
             _root.document = this;
-            _panel = new DocumentPanel(_root);
+            _panel = new DocumentPanel();
         }
 
         /// <summary>The panel's settings.</summary>
@@ -470,12 +434,6 @@ namespace UnityEngine.UIElements
 
         private sealed class DocumentPanel : IPanel
         {
-            public DocumentPanel(VisualElement root)
-            {
-                visualTree = root;
-            }
-
-            public VisualElement visualTree { get; }
         }
     }
 }

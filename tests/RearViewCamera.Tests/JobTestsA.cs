@@ -1,6 +1,7 @@
 // Job tests 1 to 9 of ../shared/jobs.md: plug-in start, the small view (toggle and hold), the
 // full-screen view, gamepad combos, key clashes, the input block, hiding screens and the map, and
 // placement - each through Plugin as World loads it.
+using System;
 using System.IO;
 using System.Linq;
 using BepInEx;
@@ -18,9 +19,10 @@ namespace RearViewCamera.Tests
 {
     public class JobTestsA
     {
-        /// <summary>Job 1: Awake logs, writes the config (every entry, Enable Mod first, old switch
-        /// carried over, removed keys dropped, comma value repaired, range clamped), registers texts
-        /// and the hub page, and starts the rear-view feature only when Enable Mod is on.</summary>
+        /// <summary>Job 1: Awake logs, writes the config (every entry, Enable Mod first in the config
+        /// window, old switch carried over, removed keys dropped, comma value repaired, range
+        /// clamped), registers texts and the hub page, and starts the rear-view feature only when
+        /// Enable Mod is on.</summary>
         [Fact]
         public void Job1_PluginStart()
         {
@@ -33,10 +35,12 @@ namespace RearViewCamera.Tests
                 var lines = File.ReadAllLines(w.ConfigPath).Where(l => l.Contains(" = ") && !l.StartsWith("#")).ToArray();
                 Assert.Equal(new[]
                 {
-                    "Enable Mod", "SmallCameraKey", "SmallCameraKeyMode", "FullScreenKey", "SmallCameraPad",
-                    "FullScreenPad", "Height", "OffsetX", "OffsetY", "StatusEffects", "DistanceBehind",
-                    "HeightOffset", "FieldOfView", "UpdateFPS", "MirrorImage", "Enable",
-                }, lines.Select(l => l.Substring(0, l.IndexOf(" = "))));
+                    "DistanceBehind", "Enable", "Enable Mod", "FieldOfView", "FullScreenKey", "FullScreenPad",
+                    "Height", "HeightOffset", "MirrorImage", "OffsetX", "OffsetY", "SmallCameraKey",
+                    "SmallCameraKeyMode", "SmallCameraPad", "StatusEffects", "UpdateFPS",
+                }, lines.Select(l => l.Substring(0, l.IndexOf(" = "))).Order(StringComparer.Ordinal));
+                Assert.Equal(ConfigOrder.FirstOrder,
+                    ModSettings.EnableMod.Description.Tags.OfType<ConfigurationManagerAttributes>().Single().Order);
                 Assert.Contains("Enable Mod = " + (on ? "true" : "false"), lines);
                 Assert.Contains("DistanceBehind = 1.5", lines);
                 Assert.Contains("Height = 540", lines);

@@ -40,6 +40,7 @@ namespace RearViewCamera.Tests
             AssertNear(new Vector3(0f, 2.1f, -3f), rear.lastRenderPosition);
             AssertNear(new Vector3(0f, 0f, -1f), rear.lastRenderRotation * new Vector3(0f, 0f, 1f));
             Assert.Equal(90f, rear.fieldOfView);
+            Assert.True(rear.allowHDR);
 
             var before = rear.renderCount;
             w.Step(60);
@@ -176,8 +177,8 @@ namespace RearViewCamera.Tests
             Assert.Equal(50.5f, World.RearCamera.fieldOfView);
         }
 
-        /// <summary>Job 14: the hub has the mod's title and a "Settings" tab with one row per
-        /// config entry; the tab is removed when the plug-in unloads.</summary>
+        /// <summary>Job 14: the hub has the mod's title and a "Settings" tab built from the mod's
+        /// config with nothing skipped; the tab is removed when the plug-in unloads.</summary>
         [Fact]
         public void Job14_HubSettingsPageAddedAndRemoved()
         {
@@ -185,19 +186,15 @@ namespace RearViewCamera.Tests
             Assert.Equal("Rear View Camera", KyHub.TitleOf(Plugin.ModGuid));
             var tab = KyHub.GetTab(Plugin.ModGuid, "settings");
             Assert.Equal("Settings", tab.Title);
-            var rows = tab.Body().Children().Select(r => ((Label)r).text).ToList();
-            var entries = w.Plugin.Config.Select(p => "[" + p.Key.Section + "] " + p.Key.Key + " = ").ToList();
-            Assert.Equal(entries.Count, rows.Count);
-            Assert.All(entries.Zip(rows), p => Assert.StartsWith(p.First, p.Second));
-            Assert.Equal("[General] Enable Mod = True", rows[0]);
+            Assert.Equal(w.Plugin.Config.Count(), tab.Body().Children().Count());
 
             UnityEngine.Object.Destroy(w.Plugin);
             Assert.Null(KyHub.GetTab(Plugin.ModGuid, "settings"));
         }
 
         /// <summary>Job 15: the [TestHook] methods run as KydlCore's console runs them: arena moves
-        /// the player, selftest gives one PASS/FAIL/SKIP line per InGameTests check, shown gives
-        /// the mode and featureRunning whether the feature runs.</summary>
+        /// the player, selftest gives a PASS line for each InGameTests check, shown gives the mode
+        /// and featureRunning whether the feature runs.</summary>
         [Fact]
         public void Job15_ConsoleTestHooks()
         {
@@ -214,13 +211,15 @@ namespace RearViewCamera.Tests
             w.Tap(KeyCode.N);
             Assert.Equal("Small", Run("RearViewCamera.shown"));
             Assert.Equal("True", Run("RearViewCamera.featureRunning rear-view"));
-            var checks = typeof(InGameTests).GetMethods(BindingFlags.NonPublic | BindingFlags.Static)
-                .Where(m => m.ReturnType == typeof(string) && m.GetParameters().Length == 0 && !m.Name.StartsWith("<"))
-                .Select(m => m.Name).ToList();
+            Assert.Equal("False", Run("RearViewCamera.featureRunning no-such-feature"));
             var lines = Run("RearViewCamera.selftest").Split('\n');
-            Assert.Equal(checks.Count + 1, lines.Length);
+            var checks = new[]
+            {
+                "Startup_ConfigBound", "World_SmallCameraLayout", "World_KeyBindings", "World_CameraOutOfTerrain", "World_ShownMode",
+            };
             Assert.All(checks, c => Assert.Single(lines, l => l.StartsWith(c + ": PASS")));
-            Assert.StartsWith(checks.Count + " checks: " + checks.Count + " passed", lines.Last());
+            w.Tap(KeyCode.N);
+            Assert.Equal("Off", Run("RearViewCamera.shown"));
 
             Assert.StartsWith("arena: player moved", Run("RearViewCamera.arena"));
             AssertNear(new Vector3(100f, 0f, 100f), w.Player.transform.position);

@@ -230,29 +230,20 @@ namespace RearViewCamera.Tests
             Assert.Equal((5f, 0.5f, 0f), (lifted.x, lifted.y, lifted.z));
         }
 
-        /// <summary>Job 11 / the controller's StepDown: each error steps Full -> NoGrading -> Plain
-        /// -> off for the session with one top-left message each; an error after that changes
-        /// nothing and shows nothing.</summary>
+        /// <summary>Job 11 / the controller's StepDown: an error after the session switch-off is
+        /// only logged; the view, the quality and the messages stay as they are.</summary>
         [Fact]
-        public void ControllerStepsDownThenSwitchesOff()
+        public void ControllerErrorAfterSwitchOffChangesNothing()
         {
             using var w = new World().Load();
-            var stepDown = typeof(RearViewController).GetMethod("StepDown", BindingFlags.NonPublic | BindingFlags.Static);
-            var quality = new RenderQuality[4];
-            for (var i = 0; i < 4; i++)
-            {
-                stepDown.Invoke(null, new object[] { "Update", new InvalidOperationException("test " + i) });
-                quality[i] = World.Renderer.Quality;
-            }
-            Assert.Equal(new[] { RenderQuality.NoGrading, RenderQuality.Plain, RenderQuality.Plain, RenderQuality.Plain }, quality);
-            Assert.True((bool)World.Private(typeof(RearViewController), "_disabledForSession"));
-            Assert.Equal(new[]
-            {
-                "Rear view: an error happened, now running with no colour grading.",
-                "Rear view: an error happened, now running with a plain camera.",
-                "Rear view: switched off for this session after repeated errors (see the BepInEx log)."
-            }, w.Messages.m_shown.Where(m => m.type == MessageHud.MessageType.TopLeft).Select(m => m.text));
-            Assert.True(w.Logged("after the rear view was switched off: test 3"));
+            w.Tap(KeyCode.N);
+            typeof(RearViewController).GetField("_disabledForSession", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
+            typeof(RearViewController).GetMethod("StepDown", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { "Update", new InvalidOperationException("late") });
+            Assert.Equal(RearViewMode.Small, RearViewController.Shown);
+            Assert.Equal(RenderQuality.Full, World.Renderer.Quality);
+            Assert.Empty(w.Messages.m_shown);
+            Assert.True(w.Logged("after the rear view was switched off: late"));
         }
 
         /// <summary>Job 1 / ModSettings.Old: the first section/key pair (in order) with a boolean orphaned

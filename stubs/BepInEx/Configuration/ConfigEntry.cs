@@ -63,7 +63,7 @@ namespace BepInEx.Configuration
                 }
                 _value = value;
                 SettingChanged?.Invoke(this, EventArgs.Empty);
-                File.OnSettingChanged(this);
+                File.OnSettingChanged();
             }
         }
 
@@ -81,15 +81,8 @@ namespace BepInEx.Configuration
         }
     }
 
-    /// <summary>Names the setting that changed.</summary>
+    /// <summary>Raised by ConfigFile after one of its settings changed.</summary>
     public sealed class SettingChangedEventArgs : EventArgs
     {
-        internal SettingChangedEventArgs(ConfigEntryBase changedSetting)
-        {
-            ChangedSetting = changedSetting;
-        }
-
-        /// <summary>The setting that changed.</summary>
-        public ConfigEntryBase ChangedSetting { get; }
     }
 }

@@ -144,9 +144,9 @@ namespace BepInEx.Configuration
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
-        internal void OnSettingChanged(ConfigEntryBase entry)
+        internal void OnSettingChanged()
         {
-            SettingChanged?.Invoke(this, new SettingChangedEventArgs(entry));
+            SettingChanged?.Invoke(this, new SettingChangedEventArgs());
             Save();
         }
     }

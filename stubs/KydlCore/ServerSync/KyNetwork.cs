@@ -6,11 +6,9 @@ using BepInEx.Configuration;
 
 namespace KydlCore.ServerSync
 {
-    /// <summary>A mod's sync channel: its name, version and the settings the server decides.</summary>
+    /// <summary>A mod's sync channel: its name and version.</summary>
     public sealed class ConfigSync
     {
-        private readonly Dictionary<ConfigDefinition, ConfigEntryBase> _shared = new Dictionary<ConfigDefinition, ConfigEntryBase>();
-
         internal ConfigSync(string name, string version)
         {
             Name = name;
@@ -25,14 +23,9 @@ namespace KydlCore.ServerSync
 
         /// <summary>Whether every player must have the mod (off unless the mod sets it).</summary>
         public bool ModRequired { get; set; }
-
-        /// <summary>The settings handed to the channel (the server's values win).</summary>
-        public IReadOnlyCollection<ConfigEntryBase> Shared => _shared.Values;
-
-        internal void Add(ConfigEntryBase entry) => _shared[entry.Definition] = entry;
     }
 
-    /// <summary>KydlCore's network part: registers channels and hands settings to them.</summary>
+    /// <summary>KydlCore's network part: registers channels and the settings they share.</summary>
     public static class KyNetwork
     {
         private static readonly Dictionary<string, ConfigSync> ChannelsByGuid = new Dictionary<string, ConfigSync>();
@@ -48,10 +41,9 @@ namespace KydlCore.ServerSync
             return sync;
         }
 
-        /// <summary>Makes <paramref name="entry"/> server-decided and returns the entry to keep.</summary>
+        /// <summary>Makes <paramref name="entry"/> server-decided (no server runs here, so its local value stays) and returns the entry to keep.</summary>
         public static ConfigEntry<T> Share<T>(ConfigSync sync, ConfigEntry<T> entry)
         {
-            sync.Add(entry);
             return entry;
         }
 
@@ -63,7 +55,6 @@ namespace KydlCore.ServerSync
             {
                 if (pair.Value.Description.Tags.Any(IsAdminOnly))
                 {
-                    sync.Add(pair.Value);
                     count++;
                 }
             }
