@@ -4,13 +4,9 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using BepInEx;
-using KydlCore.Common;
 using KydlCore.Ui;
 using UnityEngine;
-using UnityEngine.PostProcessing;
-using UnityEngine.UI;
 using UnityEngine.UIElements;
 
 namespace RearViewCamera.Example
@@ -36,44 +32,9 @@ namespace RearViewCamera.Example
             Console.WriteLine("Config: " + cfg);
             // The log: the stand-in ManualLogSource writes each line to the console as it comes.
 
-            // 2. The world: flat ground, the local player, the game camera with colour grading.
-            new GameObject("Ground").AddComponent<ZoneSystem>().m_groundHeight = 0f;
-            var terrain = new GameObject("Terrain") { layer = LayerMask.NameToLayer("terrain") };
-            terrain.transform.position = new Vector3(0f, -0.5f, 0f);
-            terrain.AddComponent<BoxCollider>().size = new Vector3(1000f, 1f, 1000f);
-            var player = new GameObject("Player").AddComponent<Player>();
-            player.m_name = "Player";
-            var cameraObject = new GameObject("Main Camera") { tag = "MainCamera" };
-            cameraObject.AddComponent<Camera>();
-            cameraObject.AddComponent<GameCamera>();
-            var profile = new PostProcessingProfile { name = "GameProfile" };
-            profile.colorGrading.enabled = true;
-            cameraObject.AddComponent<PostProcessingBehaviour>().profile = profile;
-
-            // The HUD: minimap small, its 256 px map image 20 px from the top-right corner (screen
-            // rects have their origin bottom-left), two status icons under it, the message HUD.
-            var hudRoot = new GameObject("HudRoot");
-            hudRoot.AddComponent<RectTransform>();
-            hudRoot.AddComponent<Canvas>();
-            var map = new Rect(1920 - 20 - 256, 1080 - 20 - 256, 256, 256);
-            var minimap = new GameObject("Minimap").AddComponent<Minimap>();
-            minimap.m_mode = Minimap.MapMode.Small;
-            minimap.m_mapImageSmall = UiObject<RawImage>("MapImageSmall", hudRoot.transform, map);
-            var hud = new GameObject("Hud").AddComponent<Hud>();
-            hud.transform.SetParent(hudRoot.transform);
-            hud.m_statusEffectListRoot = UiObject<RectTransform>("StatusEffects", hudRoot.transform,
-                new Rect(map.x + 100, map.y - 60, 156, 48));
-            for (var i = 0; i < 2; i++)
-            {
-                UiObject<RawImage>("Icon" + i, hud.m_statusEffectListRoot, new Rect(map.x + 100 + i * 56, map.y - 60, 48, 48));
-            }
-            new GameObject("MessageHud").AddComponent<MessageHud>();
-            new GameObject("Game").AddComponent<global::Game>();
-
-            // The game's button table and KydlCore's shared UI panel.
-            ZInput.Initialize();
-            ZInput.instance.AddButton("Map", "<Keyboard>/m");
-            ZInput.instance.AddButton("Inventory", "<Keyboard>/tab");
+            // 2. The world: the player on flat ground, the game camera, the minimap, the HUD, the
+            // game's screens and buttons (HostWorld), and KydlCore's shared UI panel.
+            new HostWorld().Build();
             ZInput.instance.AddButton("Jump", "<Keyboard>/space");
             var panel = UiKit.Root;
 
@@ -112,7 +73,7 @@ namespace RearViewCamera.Example
         /// <summary>The shown mode, the window, its texture, the rear camera and new messages.</summary>
         private static string Seen(VisualElement panel)
         {
-            var line = "shown " + RunHook("RearViewCamera.shown");
+            var line = "shown " + HostWorld.RunHook("RearViewCamera.shown");
             var frame = Find(panel, "RearViewCamera_Hud");
             if (frame == null || frame.style.display == DisplayStyle.None)
             {
@@ -134,15 +95,6 @@ namespace RearViewCamera.Example
             return line + (fresh.Length > 0 ? ", message " + string.Join("; ", fresh) : ", no message");
         }
 
-        /// <summary>Runs a console hook as KydlCore's console does: the plug-in's [TestHook] method.</summary>
-        private static object RunHook(string name)
-        {
-            var hook = typeof(Plugin).Assembly.GetTypes()
-                .SelectMany(t => t.GetMethods(BindingFlags.NonPublic | BindingFlags.Static))
-                .First(m => m.GetCustomAttribute<TestHookAttribute>()?.HookName == name);
-            return hook.Invoke(null, null);
-        }
-
         /// <summary>The first element under root with the given name, or null.</summary>
         private static VisualElement Find(VisualElement root, string name)
         {
@@ -158,16 +110,6 @@ namespace RearViewCamera.Example
         private static string Px(StyleLength length)
         {
             return length.keyword == StyleKeyword.Undefined ? length.value.value.ToString("F0") : length.keyword.ToString().ToLowerInvariant();
-        }
-
-        /// <summary>A UI object with a RectTransform at the given screen rectangle.</summary>
-        private static T UiObject<T>(string name, Transform parent, Rect rect) where T : Component, new()
-        {
-            var go = new GameObject(name);
-            var rectTransform = go.AddComponent<RectTransform>();
-            rectTransform.SetParent(parent);
-            rectTransform.screenRect = rect;
-            return typeof(T) == typeof(RectTransform) ? rectTransform as T : go.AddComponent<T>();
         }
     }
 }

@@ -1,21 +1,17 @@
 // Job tests 10 to 18 of ../shared/jobs.md (rendering, error safety net, camera diagnostics, live
 // config, hub page, console hooks, unload, debug log, server sync), each through Plugin as World
 // loads it, plus one test for the camera placement rules (walls, ground, animal lift).
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using KydlCore.Common;
 using KydlCore.Features.Hub.Contracts;
 using KydlCore.ServerSync;
 using RearViewCamera.Bootstrap;
 using RearViewCamera.Logic;
 using RearViewCamera.Rendering;
-using RearViewCamera.Testing;
 using UnityEngine;
 using UnityEngine.PostProcessing;
-using UnityEngine.UIElements;
 using Xunit;
 
 namespace RearViewCamera.Tests
@@ -199,29 +195,20 @@ namespace RearViewCamera.Tests
         public void Job15_ConsoleTestHooks()
         {
             using var w = new World().Load();
-            var hooks = typeof(TestHooks).GetMethods(BindingFlags.NonPublic | BindingFlags.Static)
-                .Where(m => m.GetCustomAttribute<TestHookAttribute>() != null)
-                .ToDictionary(m => m.GetCustomAttribute<TestHookAttribute>().HookName);
-            string Run(string line)
-            {
-                var parts = line.Split(' ');
-                return Convert.ToString(hooks[parts[0]].Invoke(null, parts.Skip(1).ToArray<object>()));
-            }
-
             w.Tap(KeyCode.N);
-            Assert.Equal("Small", Run("RearViewCamera.shown"));
-            Assert.Equal("True", Run("RearViewCamera.featureRunning rear-view"));
-            Assert.Equal("False", Run("RearViewCamera.featureRunning no-such-feature"));
-            var lines = Run("RearViewCamera.selftest").Split('\n');
+            Assert.Equal("Small", World.RunHook("RearViewCamera.shown"));
+            Assert.Equal("True", World.RunHook("RearViewCamera.featureRunning rear-view"));
+            Assert.Equal("False", World.RunHook("RearViewCamera.featureRunning no-such-feature"));
+            var lines = World.RunHook("RearViewCamera.selftest").Split('\n');
             var checks = new[]
             {
                 "Startup_ConfigBound", "World_SmallCameraLayout", "World_KeyBindings", "World_CameraOutOfTerrain", "World_ShownMode",
             };
             Assert.All(checks, c => Assert.Single(lines, l => l.StartsWith(c + ": PASS")));
             w.Tap(KeyCode.N);
-            Assert.Equal("Off", Run("RearViewCamera.shown"));
+            Assert.Equal("Off", World.RunHook("RearViewCamera.shown"));
 
-            Assert.StartsWith("arena: player moved", Run("RearViewCamera.arena"));
+            Assert.StartsWith("arena: player moved", World.RunHook("RearViewCamera.arena"));
             AssertNear(new Vector3(100f, 0f, 100f), w.Player.transform.position);
         }
 

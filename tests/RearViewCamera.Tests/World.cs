@@ -10,18 +10,17 @@ using BepInEx;
 using BepInEx.Bootstrap;
 using BepInEx.Logging;
 using KydlCore.Features.Hub.Contracts;
+using RearViewCamera.Example;
 using RearViewCamera.Rendering;
 using RearViewCamera.Ui;
 using UnityEngine;
-using UnityEngine.PostProcessing;
-using UnityEngine.UI;
 using UnityEngine.UIElements;
 
 namespace RearViewCamera.Tests
 {
-    /// <summary>One test's world: a fresh engine, a player on flat ground, the game camera, the
-    /// minimap, the HUD with two status icons and the message HUD; Load starts the plug-in.</summary>
-    internal sealed class World : IDisposable
+    /// <summary>One test's world: a fresh engine, the mod's static state reset, a fresh config
+    /// folder and the host's world (HostWorld); Load starts the plug-in.</summary>
+    internal sealed class World : HostWorld, IDisposable
     {
         /// <summary>The mod keeps static state; these are its start values, taken once.</summary>
         private static readonly Type[] StaticHolders = { typeof(RearViewController), typeof(CameraDiagnostics) };
@@ -29,25 +28,14 @@ namespace RearViewCamera.Tests
 
         internal readonly List<string> Log = new List<string>();
         internal readonly string ConfigDir;
-        internal Player Player;
-        internal Camera GameCamera;
-        internal PostProcessingProfile Profile;
-        internal Minimap Minimap;
-        internal Hud Hud;
-        internal Canvas HudCanvas;
-        internal MessageHud Messages;
         internal Plugin Plugin;
 
         /// <summary>Path of the plug-in's config file.</summary>
         internal string ConfigPath => Path.Combine(ConfigDir, Plugin.ModGuid + ".cfg");
 
-        /// <summary>Small map image: 256 px square, 20 px from the top-right corner.</summary>
-        internal static readonly Rect MapRect = new Rect(1920 - 20 - 256, 1080 - 20 - 256, 256, 256);
-
         internal World(string configText = null)
         {
             Engine.Reset();
-            ZInput.Initialize();
             Chainloader.PluginInfos.Clear();
             KyHub.IsOpen = false;
             KyUi.AnyOpen = false;
@@ -58,61 +46,7 @@ namespace RearViewCamera.Tests
             if (configText != null) File.WriteAllText(ConfigPath, configText);
             ManualLogSource.LogWritten += OnLog;
 
-            new GameObject("Ground").AddComponent<ZoneSystem>().m_groundHeight = 0f;
-            var ground = new GameObject("Terrain") { layer = LayerMask.NameToLayer("terrain") };
-            ground.transform.position = new Vector3(0f, -0.5f, 0f);
-            ground.AddComponent<BoxCollider>().size = new Vector3(1000f, 1f, 1000f);
-
-            Player = new GameObject("Player").AddComponent<Player>();
-            Player.m_name = "Tester";
-            Player.transform.SetPositionAndRotation(new Vector3(0f, 0f, 0f), Quaternion.Euler(0f, 0f, 0f));
-
-            var cameraObject = new GameObject("Main Camera") { tag = "MainCamera" };
-            GameCamera = cameraObject.AddComponent<Camera>();
-            cameraObject.AddComponent<GameCamera>();
-            Profile = new PostProcessingProfile { name = "GameProfile" };
-            Profile.colorGrading.enabled = true;
-            Profile.bloom.enabled = true;
-            cameraObject.AddComponent<PostProcessingBehaviour>().profile = Profile;
-
-            var hudRoot = new GameObject("HudRoot");
-            hudRoot.AddComponent<RectTransform>();
-            HudCanvas = hudRoot.AddComponent<Canvas>();
-            Minimap = new GameObject("Minimap").AddComponent<Minimap>();
-            Minimap.m_mode = Minimap.MapMode.Small;
-            Minimap.m_mapImageSmall = Ui<RawImage>("MapImageSmall", hudRoot.transform, MapRect);
-            Hud = new GameObject("Hud").AddComponent<Hud>();
-            Hud.transform.SetParent(hudRoot.transform);
-            Hud.m_statusEffectListRoot = Ui<RectTransform>("StatusEffects", hudRoot.transform,
-                new Rect(MapRect.x + 100, MapRect.y - 60, 156, 48));
-            for (var i = 0; i < 2; i++)
-            {
-                Ui<RawImage>("Icon" + i, Hud.m_statusEffectListRoot,
-                    new Rect(MapRect.x + 100 + i * 56, MapRect.y - 60, 48, 48));
-            }
-            var loading = new GameObject("Loading");
-            loading.transform.SetParent(hudRoot.transform);
-            Hud.m_loadingScreen = loading.AddComponent<CanvasGroup>();
-            Hud.m_loadingScreen.alpha = 0f;
-            Messages = new GameObject("MessageHud").AddComponent<MessageHud>();
-            var screens = new GameObject("Screens");
-            screens.AddComponent<global::Game>();
-            screens.AddComponent<Menu>();
-            screens.AddComponent<InventoryGui>();
-            screens.AddComponent<Chat>();
-            screens.AddComponent<global::Console>();
-            ZInput.instance.AddButton("Map", "<Keyboard>/m");
-            ZInput.instance.AddButton("Inventory", "<Keyboard>/tab");
-        }
-
-        /// <summary>Adds a UI object with a RectTransform at the given screen rectangle.</summary>
-        internal static T Ui<T>(string name, Transform parent, Rect rect) where T : Component, new()
-        {
-            var go = new GameObject(name);
-            var rt = go.AddComponent<RectTransform>();
-            rt.SetParent(parent);
-            rt.screenRect = rect;
-            return typeof(T) == typeof(RectTransform) ? rt as T : go.AddComponent<T>();
+            Build();
         }
 
         /// <summary>Loads the plug-in as BepInEx does and steps one frame.</summary>
