@@ -1,6 +1,6 @@
 // Job tests 10 to 18 of ../shared/jobs.md (rendering, error safety net, camera diagnostics, live
 // config, hub page, console hooks, unload, debug log, server sync), each through Plugin as World
-// loads it, plus one test for the camera placement rules (walls, ground, animal lift).
+// loads it, plus a second Job 10 test for the animal lift.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

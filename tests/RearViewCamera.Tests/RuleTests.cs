@@ -1,6 +1,6 @@
 // Rule tests: the key logic, the small window's placement, key clashes, the full-screen size, the
-// animal lift, the renderer's wall and ground check, the controller's step-down order and the
-// carried-over Enable Mod value.
+// animal lift, the renderer's wall and ground check, an error after the controller's session
+// switch-off, the carried-over Enable Mod value, the hiding screens and the input blocks.
 using System;
 using System.IO;
 using System.Linq;
@@ -267,6 +267,7 @@ namespace RearViewCamera.Tests
                 File.Delete(path);
             }
         }
+
         /// <summary>Job 8 / ScreenState.HidingScreen: each hiding screen is named while it is open,
         /// and none open gives null.</summary>
         [Fact]
