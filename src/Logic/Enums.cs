@@ -11,19 +11,6 @@ namespace RearViewCamera.Logic
         FullScreen
     }
 
-    /// <summary>The state of a rear view key's binding.</summary>
-    internal enum KeyState
-    {
-        /// <summary>A key is bound and free to use.</summary>
-        Free,
-        /// <summary>No own binding, but a backup binding can be read.</summary>
-        Backup,
-        /// <summary>No binding and no backup: the rear view stays off.</summary>
-        Off,
-        /// <summary>No binding at all.</summary>
-        Unbound
-    }
-
     /// <summary>How the small camera reacts to its key.</summary>
     internal enum SmallCameraMode
     {

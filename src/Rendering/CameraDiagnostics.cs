@@ -34,9 +34,9 @@ namespace RearViewCamera.Rendering
         /// </summary>
         internal static bool WriteOnce(Camera rear)
         {
-            // Once the report exists, every later call returns true at once without logging
+            // Once the report exists, every later call returns false at once without logging
             // anything.
-            if (_written) { bool r0 = _written; if (RuleLog.IsOn() && ModLog.IsDue("CameraDiagnostics.WriteOnce:21", 2.0)) { ModLog.Every("CameraDiagnostics.WriteOnce:21", 2.0, string.Format("CameraDiagnostics.WriteOnce: returns {0} (line 21)", (object)r0)); } return r0; }
+            if (_written) { bool r0 = false; if (RuleLog.IsOn() && ModLog.IsDue("CameraDiagnostics.WriteOnce:21", 2.0)) { ModLog.Every("CameraDiagnostics.WriteOnce:21", 2.0, string.Format("CameraDiagnostics.WriteOnce: returns {0} (line 21)", (object)r0)); } return r0; }
 
             // The GameCamera instance's Camera component comes first, and Camera.main is used only
             // when there is no instance. If the instance exists but has no Camera component, game

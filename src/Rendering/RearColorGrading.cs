@@ -70,6 +70,7 @@ namespace RearViewCamera.Rendering
                             (game != null ? game.name : "no game camera") + ") - rear view stays ungraded");
                 return Active;
             }
+            Detach();
             CopyProfile(profile.profile);
             _behaviour = rear.gameObject.AddComponent<PostProcessingBehaviour>();
             _behaviour.profile = _copy;

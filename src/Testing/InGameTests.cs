@@ -124,7 +124,7 @@ internal static class InGameTests
         // sideways as well as up; it must end at least 0.4 m above the ground there.
         var groundHere = zones.GetGroundHeight(hidden);
         var outside = hidden.y >= groundHere + 0.4f;
-        var detail = "wanted " + (buried.y - ground).ToString("F1") + " m under the ground, camera ends " +
+        var detail = "wanted " + (ground - buried.y).ToString("F1") + " m under the ground, camera ends " +
             (hidden.y - groundHere).ToString("F2") + " m above it (min 0.40), moved " +
             Vector3.Distance(buried, hidden).ToString("F1") + " m";
         ModLog.Verbose("InGameTests: World_CameraOutOfTerrain " + detail);
