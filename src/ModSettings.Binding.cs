@@ -19,7 +19,7 @@ namespace RearViewCamera
         {
             // Taken before any c.Bind call; the snapshot is used only by ApplyCommaFix once all
             // entries exist.
-            string[] _persisted = ConfigTools.Capture(c);
+            string[] persisted = ConfigTools.Capture(c);
             // Order = config window / file order: the master switch first, then the controls, then the small camera's position / size, then the rear camera.
             EnableMod = c.Bind("General", "Enable Mod", Old(c, "General", "Enable mod", "General", "EnableAll"), ConfigOrder.First("Switches the whole mod on / off while playing. Off: no rear view is shown."));
             // Default N for the small camera and J for full screen below.
@@ -50,7 +50,7 @@ namespace RearViewCamera
             DebugLog = c.Bind("DebugLog", "Enable", false, "Writes detailed lines about everything the mod does to the BepInEx log (for bug reports). Leave off while playing normally.");
             // Must follow every Bind call so each entry it repairs already exists, and it uses the
             // snapshot taken before them.
-            ConfigTools.ApplyCommaFix(c, _persisted);   // KydlCore: repair comma-truncated values
+            ConfigTools.ApplyCommaFix(c, persisted);   // KydlCore: repair comma-truncated values
             // Runs after all binds, so every key used here is already registered when the rest are
             // pruned.
             ConfigTools.DropRemoved(c);   // KydlCore: remove config keys/sections that are gone in this mod version

@@ -55,9 +55,9 @@ internal sealed class HudProbe
         // Null for overlay canvases, where world corners already are screen points.
         var camera = CanvasCamera();
         var left = float.MaxValue;
-        var bottomUpY = float.MaxValue;   // smallest top-down y is the top of the block
+        var top = float.MaxValue;   // smallest top-down y is the top of the block
         var right = float.MinValue;
-        var topBottomUp = float.MinValue; // largest top-down y is the bottom of the block
+        var bottom = float.MinValue; // largest top-down y is the bottom of the block
         // Counts graphics, not icons, so one icon built from several images adds several to count.
         var count = 0;
         for (var child = 0; child < _iconRoot.childCount; child++)
@@ -82,8 +82,8 @@ internal sealed class HudProbe
                 left = Mathf.Min(left, topLeft.x);
                 right = Mathf.Max(right, bottomRight.x);
                 // Screen.height is bottom-up; HudRect is top-down.
-                bottomUpY = Mathf.Min(bottomUpY, Screen.height - topLeft.y);
-                topBottomUp = Mathf.Max(topBottomUp, Screen.height - bottomRight.y);
+                top = Mathf.Min(top, Screen.height - topLeft.y);
+                bottom = Mathf.Max(bottom, Screen.height - bottomRight.y);
                 count++;
             }
         }
@@ -95,9 +95,9 @@ internal sealed class HudProbe
         rect = new HudRect
         {
             X = left,
-            Y = bottomUpY,
+            Y = top,
             Width = right - left,
-            Height = topBottomUp - bottomUpY,
+            Height = bottom - top,
         };
         // True only for a rectangle with positive width and height.
         return Returns("HudProbe.TryStatusIcons", 49, rect.Width > 0f && rect.Height > 0f);

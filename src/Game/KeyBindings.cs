@@ -67,15 +67,15 @@ namespace RearViewCamera.Game
             var owners = Collect(new[] { small, full, SmallBackup, FullBackup });
             _owners = owners;
 
-            int backup;
+            int used;
             // A key counts as taken when another plugin or the game owns it, or when it equals the
             // configured full-screen key; k != 0 keeps KeyCode.None from clashing with an unset
             // other key. With both hotkeys set to F, F counts as taken here.
             SmallState = KeyConflict.Resolve(
                 (int)small, (int)SmallBackup,
                 k => owners.ContainsKey((KeyCode)k) || (k != 0 && k == (int)full),
-                out backup);
-            SmallKey = (KeyCode)backup;
+                out used);
+            SmallKey = (KeyCode)used;
 
             // Runs after the small key is settled and tests against the resolved SmallKey, not the
             // configured one, so the full-screen key only has to avoid the key the small camera
@@ -83,8 +83,8 @@ namespace RearViewCamera.Game
             FullState = KeyConflict.Resolve(
                 (int)full, (int)FullBackup,
                 k => owners.ContainsKey((KeyCode)k) || (k != 0 && k == (int)SmallKey),
-                out backup);
-            FullKey = (KeyCode)backup;
+                out used);
+            FullKey = (KeyCode)used;
 
             ModLog.Info("KeyBindings: small camera " + small + " -> " + SmallKey + " (" + SmallState +
                         "), full screen " + full + " -> " + FullKey + " (" + FullState + "); checked against " +
@@ -226,12 +226,12 @@ namespace RearViewCamera.Game
 
             // Maps each wanted key's input path back to the key; a key whose path comes back null
             // or empty is left out and never matches a game binding.
-            var found = new Dictionary<string, KeyCode>(StringComparer.OrdinalIgnoreCase);
+            var keyByPath = new Dictionary<string, KeyCode>(StringComparer.OrdinalIgnoreCase);
             foreach (var key in wanted)
             {
                 string path = KeyToPath.Invoke(null, new object[] { key, false }) as string;
                 if (!string.IsNullOrEmpty(path))
-                    found[path] = key;
+                    keyByPath[path] = key;
             }
 
             // Read as a non-generic dictionary, so the key type need not be known; entry.Key only
@@ -251,13 +251,13 @@ namespace RearViewCamera.Game
                     // not the matches.
                     checked_++;
                     string path = binding.effectivePath;
-                    if (string.IsNullOrEmpty(path) || !found.TryGetValue(path, out var key)) continue;
+                    if (string.IsNullOrEmpty(path) || !keyByPath.TryGetValue(path, out var key)) continue;
                     // A key already owned by a plugin keeps that owner.
                     if (!owners.ContainsKey(key)) owners[key] = "Valheim (" + entry.Key + ")";
                 }
             }
 
-            ModLog.Verbose("KeyBindings: key paths checked: " + string.Join(", ", new List<string>(found.Keys).ToArray()));
+            ModLog.Verbose("KeyBindings: key paths checked: " + string.Join(", ", keyByPath.Keys));
             return checked_;
         }
     }

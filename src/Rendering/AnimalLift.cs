@@ -84,9 +84,8 @@ namespace RearViewCamera.Rendering
             if (blocker != null)
             {
                 // The blocker's top is compared with the eye height to get the lift it calls for.
-                float _clearEye;
                 OccluderLift.For(eye.y, top, ModSettings.LiftClearance.Value, ModSettings.LiftMax.Value,
-                    ModSettings.LiftLookAhead.Value, out want, out _clearEye);
+                    ModSettings.LiftLookAhead.Value, out want, out _);
             }
 
             int id = blocker != null ? blocker.GetInstanceID() : 0;
@@ -114,14 +113,14 @@ namespace RearViewCamera.Rendering
             }
 
             // The second output of the same rule, for the current lift, gives the pitch to apply.
-            float nudge, lean;
+            float pitch;
             OccluderLift.For(0f, _lift - ModSettings.LiftClearance.Value,
                 ModSettings.LiftClearance.Value, ModSettings.LiftMax.Value,
-                ModSettings.LiftLookAhead.Value, out lean, out nudge);
+                ModSettings.LiftLookAhead.Value, out _, out pitch);
             // The raise is straight up in world space. The pitch multiplies after the existing
             // rotation, so it tilts about the camera's own sideways axis.
             position += Vector3.up * _lift;
-            rotation = rotation * Quaternion.Euler(nudge, 0f, 0f);
+            rotation = rotation * Quaternion.Euler(pitch, 0f, 0f);
         }
 
         /// <summary>Put the camera back down, so a new rear view starts level.</summary>

@@ -61,17 +61,17 @@ namespace RearViewCamera.Rendering
             // Already attached to this same object, so no second behaviour is added and no second
             // clone is made.
             if (Active && _behaviour.gameObject == rear.gameObject) return Active;
-            var profile = game != null ? game.GetComponent<PostProcessingBehaviour>() : null;
+            var behaviour = game != null ? game.GetComponent<PostProcessingBehaviour>() : null;
             // Needs both the behaviour and a profile on it; otherwise it warns and leaves the
             // current state as it is.
-            if (profile == null || profile.profile == null)
+            if (behaviour == null || behaviour.profile == null)
             {
                 ModLog.Warn("ColorGrading: the game camera has no post-processing profile (" +
                             (game != null ? game.name : "no game camera") + ") - rear view stays ungraded");
                 return Active;
             }
             Detach();
-            CopyProfile(profile.profile);
+            CopyProfile(behaviour.profile);
             _behaviour = rear.gameObject.AddComponent<PostProcessingBehaviour>();
             _behaviour.profile = _copy;
             return Active;

@@ -40,11 +40,11 @@ internal static class InGameTests
         // Computed here rather than read from the cached LastRect: the settings the
         // layout is computed from may have changed since the window was last drawn,
         // and the test has to describe the configuration the player is looking at.
-        var hadMinimap = RearViewController.TryMinimapEdges(out float minimapLeft, out float minimapTop);
+        var hadMinimap = RearViewController.TryMinimapEdges(out float minimapRight, out float minimapBottom);
         // Both minimap edges are passed as null together when no minimap was found.
         var geometry = new MinimapAnchor(
-            hadMinimap ? minimapLeft : (float?)null,
-            hadMinimap ? minimapTop : (float?)null,
+            hadMinimap ? minimapRight : (float?)null,
+            hadMinimap ? minimapBottom : (float?)null,
             ModSettings.MinimapGap.Value,
             ModSettings.ScreenMargin.Value);
         var rect = SmallCameraLayout.Place(
@@ -53,8 +53,8 @@ internal static class InGameTests
             ModSettings.StatusEffects.Value);
 
         ModLog.Verbose("InGameTests: World_SmallCameraLayout " + rect +
-            (hadMinimap ? " (minimap right " + minimapLeft.ToString("F0") +
-                ", bottom " + minimapTop.ToString("F0") + " px)" : " (no minimap)"));
+            (hadMinimap ? " (minimap right " + minimapRight.ToString("F0") +
+                ", bottom " + minimapBottom.ToString("F0") + " px)" : " (no minimap)"));
 
         // Half a pixel of slack lets a rectangle that ends on the screen edge after float rounding
         // still count as inside.
