@@ -108,7 +108,7 @@ namespace RearViewCamera.Rendering
             // At zero or below the pose is left exactly as given.
             if (_lift <= 0f)
             {
-                if (RuleLog.IsOn() && ModLog.IsDue("AnimalLift.Apply:48", 2.0)) { ModLog.Every("AnimalLift.Apply:48", 2.0, string.Format("AnimalLift.Apply: returns (line 48) - inputs (player={0}, eye={1}, look={2}, position={3}, rotation={4})", new object[] { (object)player, (object)eye, (object)look, (object)position, (object)rotation })); }
+                if (RuleLog.IsOn() && ModLog.IsDue("AnimalLift.Apply:48", 2.0)) { ModLog.Every("AnimalLift.Apply:48", 2.0, string.Format("AnimalLift.Apply: returns (line 48) - inputs (player={0}, eye={1}, look={2}, position={3}, rotation={4})", new object[] { player, eye, look, position, rotation })); }
                 return;
             }
 
@@ -126,7 +126,7 @@ namespace RearViewCamera.Rendering
         /// <summary>Put the camera back down, so a new rear view starts level.</summary>
         internal void Reset()
         {
-            if (RuleLog.IsOn() && ModLog.IsDue("AnimalLift.Reset", 2.0)) { ModLog.Every("AnimalLift.Reset", 2.0, string.Format("AnimalLift.Reset() - lift was {0:0.00} m, last blocker {1}", (object)_lift, (object)_lastBlocker)); }
+            if (RuleLog.IsOn() && ModLog.IsDue("AnimalLift.Reset", 2.0)) { ModLog.Every("AnimalLift.Reset", 2.0, string.Format("AnimalLift.Reset() - lift was {0:0.00} m, last blocker {1}", _lift, _lastBlocker)); }
             // Clearing the blocker id makes the next Apply log the current blocker state again,
             // even when it is the same animal.
             _lift = 0f; _lastTime = -1f; _lastBlocker = 0;
@@ -140,7 +140,7 @@ namespace RearViewCamera.Rendering
         /// </summary>
         private Character FindBlocker(Player player, Vector3 eye, Vector3 camera, out float top)
         {
-            if (RuleLog.IsOn() && ModLog.IsDue("AnimalLift.FindBlocker", 2.0)) { ModLog.Every("AnimalLift.FindBlocker", 2.0, string.Format("AnimalLift.FindBlocker(player={0}, eye={1}, camera={2})", (object)player, (object)eye, (object)camera)); }
+            if (RuleLog.IsOn() && ModLog.IsDue("AnimalLift.FindBlocker", 2.0)) { ModLog.Every("AnimalLift.FindBlocker", 2.0, string.Format("AnimalLift.FindBlocker(player={0}, eye={1}, camera={2})", player, eye, camera)); }
 
             // Starting from the lowest float lets the first character collider found always win.
             top = float.MinValue;
@@ -166,7 +166,7 @@ namespace RearViewCamera.Rendering
             for (int j = 0; j < overlaps; j++)
                 best = Higher(Overlaps[j], player, best, ref top);
 
-            if (RuleLog.IsOn() && ModLog.IsDue("AnimalLift.FindBlocker:78", 2.0)) { ModLog.Every("AnimalLift.FindBlocker:78", 2.0, string.Format("AnimalLift.FindBlocker: returns {0} (line 78)", (object)best)); }
+            if (RuleLog.IsOn() && ModLog.IsDue("AnimalLift.FindBlocker:78", 2.0)) { ModLog.Every("AnimalLift.FindBlocker:78", 2.0, string.Format("AnimalLift.FindBlocker: returns {0} (line 78)", best)); }
             return best;
         }
 
@@ -177,24 +177,24 @@ namespace RearViewCamera.Rendering
         /// </summary>
         private static Character Higher(Collider c, Player player, Character best, ref float top)
         {
-            if (RuleLog.IsOn() && ModLog.IsDue("AnimalLift.Higher", 2.0)) { ModLog.Every("AnimalLift.Higher", 2.0, string.Format("AnimalLift.Higher(c={0}, player={1}, best={2}, top={3})", new object[] { (object)c, (object)player, (object)best, (object)top })); }
-            if (c == null) { Character r0 = best; if (RuleLog.IsOn() && ModLog.IsDue("AnimalLift.Higher:84", 2.0)) { ModLog.Every("AnimalLift.Higher:84", 2.0, string.Format("AnimalLift.Higher: returns {0} (line 84)", (object)r0)); } return r0; }
+            if (RuleLog.IsOn() && ModLog.IsDue("AnimalLift.Higher", 2.0)) { ModLog.Every("AnimalLift.Higher", 2.0, string.Format("AnimalLift.Higher(c={0}, player={1}, best={2}, top={3})", new object[] { c, player, best, top })); }
+            if (c == null) { if (RuleLog.IsOn() && ModLog.IsDue("AnimalLift.Higher:84", 2.0)) { ModLog.Every("AnimalLift.Higher:84", 2.0, string.Format("AnimalLift.Higher: returns {0} (line 84)", best)); } return best; }
 
             // The parent chain is searched, so colliders on child objects count for the character
             // above them; the rider is skipped by comparing with the player.
             Character ch = c.GetComponentInParent<Character>();
-            if (ch == null || ch == player) { Character r1 = best; if (RuleLog.IsOn() && ModLog.IsDue("AnimalLift.Higher:86", 2.0)) { ModLog.Every("AnimalLift.Higher:86", 2.0, string.Format("AnimalLift.Higher: returns {0} (line 86)", (object)r1)); } return r1; }
+            if (ch == null || ch == player) { if (RuleLog.IsOn() && ModLog.IsDue("AnimalLift.Higher:86", 2.0)) { ModLog.Every("AnimalLift.Higher:86", 2.0, string.Format("AnimalLift.Higher: returns {0} (line 86)", best)); } return best; }
 
             // Ranks by this one collider's world bounding-box top. A character with colliders
             // topping out at 1.2 m and 2.0 m therefore counts as 2.0 m once both are seen.
             float extent = c.bounds.max.y;
             // An equal height does not replace the current best, so on ties the earlier character
             // stays.
-            if (extent <= top) { Character r2 = best; if (RuleLog.IsOn() && ModLog.IsDue("AnimalLift.Higher:88", 2.0)) { ModLog.Every("AnimalLift.Higher:88", 2.0, string.Format("AnimalLift.Higher: returns {0} (line 88)", (object)r2)); } return r2; }
+            if (extent <= top) { if (RuleLog.IsOn() && ModLog.IsDue("AnimalLift.Higher:88", 2.0)) { ModLog.Every("AnimalLift.Higher:88", 2.0, string.Format("AnimalLift.Higher: returns {0} (line 88)", best)); } return best; }
 
             top = extent;
-            Character r = ch; if (RuleLog.IsOn() && ModLog.IsDue("AnimalLift.Higher:90", 2.0)) { ModLog.Every("AnimalLift.Higher:90", 2.0, string.Format("AnimalLift.Higher: returns {0} (line 90)", (object)r)); }
-            return r;
+            if (RuleLog.IsOn() && ModLog.IsDue("AnimalLift.Higher:90", 2.0)) { ModLog.Every("AnimalLift.Higher:90", 2.0, string.Format("AnimalLift.Higher: returns {0} (line 90)", ch)); }
+            return ch;
         }
     }
 }

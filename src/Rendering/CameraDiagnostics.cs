@@ -36,7 +36,7 @@ namespace RearViewCamera.Rendering
         {
             // Once the report exists, every later call returns false at once without logging
             // anything.
-            if (_written) { bool r0 = false; if (RuleLog.IsOn() && ModLog.IsDue("CameraDiagnostics.WriteOnce:21", 2.0)) { ModLog.Every("CameraDiagnostics.WriteOnce:21", 2.0, string.Format("CameraDiagnostics.WriteOnce: returns {0} (line 21)", (object)r0)); } return r0; }
+            if (_written) { if (RuleLog.IsOn() && ModLog.IsDue("CameraDiagnostics.WriteOnce:21", 2.0)) { ModLog.Every("CameraDiagnostics.WriteOnce:21", 2.0, string.Format("CameraDiagnostics.WriteOnce: returns {0} (line 21)", false)); } return false; }
 
             // The GameCamera instance's Camera component comes first, and Camera.main is used only
             // when there is no instance. If the instance exists but has no Camera component, game
@@ -92,7 +92,7 @@ namespace RearViewCamera.Rendering
             // Only reached after every line has been logged, so a failure part-way through leaves
             // the flag false.
             _written = true;
-            { bool r1 = _written; if (RuleLog.IsOn() && ModLog.IsDue("CameraDiagnostics.WriteOnce:48", 2.0)) { ModLog.Every("CameraDiagnostics.WriteOnce:48", 2.0, string.Format("CameraDiagnostics.WriteOnce: returns {0} (line 48)", (object)r1)); } return r1; }
+            { if (RuleLog.IsOn() && ModLog.IsDue("CameraDiagnostics.WriteOnce:48", 2.0)) { ModLog.Every("CameraDiagnostics.WriteOnce:48", 2.0, string.Format("CameraDiagnostics.WriteOnce: returns {0} (line 48)", _written)); } return _written; }
         }
 
         /// <summary>
@@ -102,7 +102,7 @@ namespace RearViewCamera.Rendering
         /// </summary>
         private static string Describe(Camera c)
         {
-            if (RuleLog.IsOn() && ModLog.IsDue("CameraDiagnostics.Describe", 2.0)) { ModLog.Every("CameraDiagnostics.Describe", 2.0, string.Format("CameraDiagnostics.Describe(c={0})", (object)c)); }
+            if (RuleLog.IsOn() && ModLog.IsDue("CameraDiagnostics.Describe", 2.0)) { ModLog.Every("CameraDiagnostics.Describe", 2.0, string.Format("CameraDiagnostics.Describe(c={0})", c)); }
             return
                 "enabled " + c.enabled + ", depth " + c.depth +
                 ", path " + c.renderingPath + " (actual " + c.actualRenderingPath + ")" +
@@ -121,7 +121,7 @@ namespace RearViewCamera.Rendering
 
         private static string CommandBuffers(Camera c)
         {
-            if (RuleLog.IsOn() && ModLog.IsDue("CameraDiagnostics.CommandBuffers", 2.0)) { ModLog.Every("CameraDiagnostics.CommandBuffers", 2.0, string.Format("CameraDiagnostics.CommandBuffers(c={0})", (object)c)); }
+            if (RuleLog.IsOn() && ModLog.IsDue("CameraDiagnostics.CommandBuffers", 2.0)) { ModLog.Every("CameraDiagnostics.CommandBuffers", 2.0, string.Format("CameraDiagnostics.CommandBuffers(c={0})", c)); }
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             // Walks every CameraEvent value and lists the buffer names attached to each, giving
             // for example "AfterForwardOpaque: a b; ". Events with no buffers are left out, and a
@@ -134,12 +134,12 @@ namespace RearViewCamera.Rendering
                 foreach (CommandBuffer b in bufs) sb.Append(' ').Append(b.name);
                 sb.Append("; ");
             }
-            { string r0 = sb.Length > 0 ? sb.ToString() : "none"; if (RuleLog.IsOn() && ModLog.IsDue("CameraDiagnostics.CommandBuffers:73", 2.0)) { ModLog.Every("CameraDiagnostics.CommandBuffers:73", 2.0, "CameraDiagnostics.CommandBuffers: returns " + r0 + " (line 73)"); } return r0; }
+            { string result = sb.Length > 0 ? sb.ToString() : "none"; if (RuleLog.IsOn() && ModLog.IsDue("CameraDiagnostics.CommandBuffers:73", 2.0)) { ModLog.Every("CameraDiagnostics.CommandBuffers:73", 2.0, "CameraDiagnostics.CommandBuffers: returns " + result + " (line 73)"); } return result; }
         }
 
         private static string Components(GameObject go)
         {
-            if (RuleLog.IsOn() && ModLog.IsDue("CameraDiagnostics.Components", 2.0)) { ModLog.Every("CameraDiagnostics.Components", 2.0, string.Format("CameraDiagnostics.Components(go={0})", (object)go)); }
+            if (RuleLog.IsOn() && ModLog.IsDue("CameraDiagnostics.Components", 2.0)) { ModLog.Every("CameraDiagnostics.Components", 2.0, string.Format("CameraDiagnostics.Components(go={0})", go)); }
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             foreach (Component comp in go.GetComponents<Component>())
             {
@@ -153,12 +153,12 @@ namespace RearViewCamera.Rendering
                 if (b != null) sb.Append(b.enabled ? "" : " [disabled]");
                 sb.Append(", ");
             }
-            { string r1 = sb.ToString().TrimEnd(',', ' '); if (RuleLog.IsOn() && ModLog.IsDue("CameraDiagnostics.Components:87", 2.0)) { ModLog.Every("CameraDiagnostics.Components:87", 2.0, "CameraDiagnostics.Components: returns " + r1 + " (line 87)"); } return r1; }
+            { string result = sb.ToString().TrimEnd(',', ' '); if (RuleLog.IsOn() && ModLog.IsDue("CameraDiagnostics.Components:87", 2.0)) { ModLog.Every("CameraDiagnostics.Components:87", 2.0, "CameraDiagnostics.Components: returns " + result + " (line 87)"); } return result; }
         }
 
         private static string LayerCull(Camera c)
         {
-            if (RuleLog.IsOn() && ModLog.IsDue("CameraDiagnostics.LayerCull", 2.0)) { ModLog.Every("CameraDiagnostics.LayerCull", 2.0, string.Format("CameraDiagnostics.LayerCull(c={0})", (object)c)); }
+            if (RuleLog.IsOn() && ModLog.IsDue("CameraDiagnostics.LayerCull", 2.0)) { ModLog.Every("CameraDiagnostics.LayerCull", 2.0, string.Format("CameraDiagnostics.LayerCull(c={0})", c)); }
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             // Holds one distance per layer, where zero means the layer culls at the far clip
             // plane. Only non-zero entries are listed, as name(index)=distance.
@@ -166,17 +166,17 @@ namespace RearViewCamera.Rendering
             for (int i = 0; i < d.Length; i++)
                 if (d[i] > 0f) sb.Append(LayerMask.LayerToName(i)).Append('(').Append(i).Append(")=")
                     .Append(d[i]).Append(' ');
-            { string r2 = sb.Length > 0 ? sb.ToString() : "none"; if (RuleLog.IsOn() && ModLog.IsDue("CameraDiagnostics.LayerCull:97", 2.0)) { ModLog.Every("CameraDiagnostics.LayerCull:97", 2.0, "CameraDiagnostics.LayerCull: returns " + r2 + " (line 97)"); } return r2; }
+            { string result = sb.Length > 0 ? sb.ToString() : "none"; if (RuleLog.IsOn() && ModLog.IsDue("CameraDiagnostics.LayerCull:97", 2.0)) { ModLog.Every("CameraDiagnostics.LayerCull:97", 2.0, "CameraDiagnostics.LayerCull: returns " + result + " (line 97)"); } return result; }
         }
 
         private static string Path(Transform t)
         {
-            if (RuleLog.IsOn() && ModLog.IsDue("CameraDiagnostics.Path", 2.0)) { ModLog.Every("CameraDiagnostics.Path", 2.0, string.Format("CameraDiagnostics.Path(t={0})", (object)t)); }
+            if (RuleLog.IsOn() && ModLog.IsDue("CameraDiagnostics.Path", 2.0)) { ModLog.Every("CameraDiagnostics.Path", 2.0, string.Format("CameraDiagnostics.Path(t={0})", t)); }
             string s = t.name;
             // Prepends each parent's name, so the result reads root first, as in "Root/Rig/Camera"
             // for a camera two levels down.
             for (Transform p = t.parent; p != null; p = p.parent) s = p.name + "/" + s;
-            { string r3 = s; if (RuleLog.IsOn() && ModLog.IsDue("CameraDiagnostics.Path:105", 2.0)) { ModLog.Every("CameraDiagnostics.Path:105", 2.0, "CameraDiagnostics.Path: returns " + r3 + " (line 105)"); } return r3; }
+            { if (RuleLog.IsOn() && ModLog.IsDue("CameraDiagnostics.Path:105", 2.0)) { ModLog.Every("CameraDiagnostics.Path:105", 2.0, "CameraDiagnostics.Path: returns " + s + " (line 105)"); } return s; }
         }
     }
 }
