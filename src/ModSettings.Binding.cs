@@ -32,7 +32,7 @@ namespace RearViewCamera
             FullScreenPad = KyPadCombo.Bind(c, "Controls", "FullScreenPad", "JoyLTrigger+JoyLBumper+JoyButtonB", "Gamepad combo, hold it to see behind you on the whole screen (same as FullScreenKey)");
             // The 360–540 range gives widths from 640 to 960 at 16:9; for example 540 * 16 / 9 =
             // 960.
-            SmallHeight = c.Bind("SmallCamera", "Height", 450, new ConfigDescription("Height of the small camera in screen pixels; the width follows at 16:9 (450 = 800x450).", new AcceptableValueRange<int>(360, 540)));
+            SmallHeight = c.Bind("SmallCamera", "Height", SmallCameraLayout.DefaultHeight, new ConfigDescription("Height of the small camera in screen pixels; the width follows at 16:9 (450 = 800x450).", new AcceptableValueRange<int>(SmallCameraLayout.MinHeight, SmallCameraLayout.MaxHeight)));
             // Offsets start from the spot under the minimap; the ranges are ±1500 px sideways and
             // ±1000 px up or down.
             SmallOffsetX = c.Bind("SmallCamera", "OffsetX", 0, new ConfigDescription("Moves the small camera sideways from its place under the minimap, screen pixels (negative = left, positive = right). It always stays on screen.", new AcceptableValueRange<int>(-1500, 1500)));

@@ -92,7 +92,7 @@ namespace RearViewCamera
         /// following that Tunable's description; the full-screen limit here ranges from 360 to 2160
         /// with a default of 1080.
         /// </summary>
-        public static readonly Tunable<int> FullScreenMaxHeight = new Tunable<int>("Rendering", "FullScreenMaxHeight", 1080, 360, 2160, "Highest render height of the full-screen view, pixels (user: 1080p, upscaled to the display); never above the screen height."); // render the full-screen view up to 1080p; never above the screen height
+        public static readonly Tunable<int> FullScreenMaxHeight = new Tunable<int>("Rendering", "FullScreenMaxHeight", FullScreenSize.DefaultMaxHeight, 360, 2160, "Highest render height of the full-screen view, pixels (user: 1080p, upscaled to the display); never above the screen height."); // render the full-screen view up to 1080p; never above the screen height
 
         // ---- Animal lift (R7) ---------------------------------------------------
         /// <summary>How far above an animal's back the rear camera goes when the animal is between player and camera. Metres, 0–2, default 0.5.</summary>

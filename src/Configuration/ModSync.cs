@@ -22,7 +22,7 @@ namespace RearViewCamera.Configuration
         /// Registered once, when the class is first used.
         /// </summary>
         public static readonly ConfigSync Sync =
-            KyNetwork.Register("com.velvemex.RearViewCamera", "RearViewCamera", "2.0.2");
+            KyNetwork.Register(Plugin.ModGuid, Plugin.ModName, Plugin.ModVersion);
 
         /// <summary>
         /// Logs that the network check is active, with the channel's name,

@@ -19,11 +19,11 @@ internal static class HubTabs
 
     internal static bool RegisterModPage(ConfigFile config)
     {
-        KyHub.SetModTitle("com.velvemex.RearViewCamera", "Rear View Camera", null);
+        KyHub.SetModTitle(Plugin.ModGuid, "Rear View Camera", null);
         // The body is a delegate, so the rows are built from the config binding when the hub asks
         // for them. The mod title is set before the tab is added.
         var tab = KyHub.AddTab(
-            "com.velvemex.RearViewCamera",
+            Plugin.ModGuid,
             SettingsId,
             "Settings",
             () => KyHub.ConfigEntries(config),
@@ -34,10 +34,10 @@ internal static class HubTabs
 
     internal static bool UnregisterModPage()
     {
-        KyHub.RemoveTab("com.velvemex.RearViewCamera", SettingsId);
+        KyHub.RemoveTab(Plugin.ModGuid, SettingsId);
         // Success is read back with HasTab rather than trusting RemoveTab, so removing a tab that
         // was never added also reports true.
-        var removed = !KyHub.HasTab("com.velvemex.RearViewCamera", SettingsId);
+        var removed = !KyHub.HasTab(Plugin.ModGuid, SettingsId);
         if (RuleLog.IsOn())
         {
             ModLog.Verbose($"HubTabs.UnregisterModPage: returns {removed} (line 24)");
