@@ -94,7 +94,7 @@ namespace RearViewCamera
         /// </summary>
         public static readonly Tunable<int> FullScreenMaxHeight = new Tunable<int>("Rendering", "FullScreenMaxHeight", FullScreenSize.DefaultMaxHeight, 360, 2160, "Highest render height of the full-screen view, pixels (user: 1080p, upscaled to the display); never above the screen height."); // render the full-screen view up to 1080p; never above the screen height
 
-        // ---- Animal lift (R7) ---------------------------------------------------
+        // ---- Animal lift ---------------------------------------------------------
         /// <summary>How far above an animal's back the rear camera goes when the animal is between player and camera. Metres, 0–2, default 0.5.</summary>
         public static readonly Tunable<float> LiftClearance = new Tunable<float>("Camera", "LiftClearance", 0.5f, 0f, 2f, "R7: how far above an animal's back the rear camera goes when the animal is between player and camera, metres.");
         /// <summary>Highest the rear camera is lifted over an animal, metres, 0.5–6, default 3.</summary>
