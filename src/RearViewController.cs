@@ -500,8 +500,7 @@ namespace RearViewCamera
         {
             // A non-null _hud is not enough: an element that has left the tree has a null panel
             // and must be rebuilt.
-            var rebuild = _hud == null || _hud.Element.panel == null;
-            if (rebuild)
+            if (_hud == null || _hud.Element.panel == null)
             {
                 AddHud();
             }
